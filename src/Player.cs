@@ -47,6 +47,7 @@ public class Player : MonoBehaviour
     private float lastJumpTime;
     private bool tryUp;
     private bool tryDowm;
+    private bool jumpButton;
     private bool isFlying;
     private bool mouseLeftDown;
     private bool mouseRightDown;
@@ -191,9 +192,7 @@ public class Player : MonoBehaviour
 
     private void Velocity () {
         if (!isFlying) {
-            // Negating gravity means a positive gravity field pulls downward; the default of -9.81
-            // makes this term push upward.
-            velocity += new Vector3 (0, -gravity, 0) * Time.deltaTime;
+            velocity += new Vector3 (0, gravity, 0) * Time.deltaTime;
         }
         controller.Move (velocity * Time.deltaTime);
 
@@ -336,6 +335,7 @@ public class Player : MonoBehaviour
         if (!oldTryUp && tryUp) {
             TryUp ();
         }
+        tryUp = tryUp || jumpButton;
 
         tryDowm = (Input.GetKey (KeyCode.LeftShift) || Input.GetKey (KeyCode.RightShift));
     }
@@ -570,14 +570,14 @@ public class Player : MonoBehaviour
     }
 
     /// <summary>
-    /// Called by the on-screen jump button; it sets tryUp directly and skips TryUp, so the button
-    /// can jump but never toggles flight.
+    /// Called by the on-screen jump button; it holds tryUp without TryUp, so the button can jump
+    /// but never toggles flight.
     /// </summary>
     public void JumpButtonDown () {
-        tryUp = true;
+        jumpButton = true;
     }
 
     public void JumpButtonUp () {
-        tryUp = false;
+        jumpButton = false;
     }
 }
