@@ -38,7 +38,7 @@ public class Data : MonoBehaviour
     }
 
     public void NewWorld (string name, string seedText, float seed) {
-        Directory.CreateDirectory (Path.GetDirectoryName (WorldPath (name, "world.txt")));
+        Directory.CreateDirectory (WorldPath (name, ""));
         File.WriteAllLines (WorldPath (name, "world.txt"), new [] {name, seedText, seed.ToString ("R")});
     }
 

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -232,6 +233,7 @@ public class JobTests
         Run ("wait 1", "mouse 1");
         Assert.StartsWith ("Operate: Destroy", Player.OperateText.text);
         Run ("look 0 15", "wait 0.5", "mouse 1");
-        Assert.EndsWith (") Stone", Player.OperateText.text);
+        int[] placed = Regex.Match (Player.OperateText.text, @"^Operate: Place\((.*)\) Stone$").Groups[1].Value.Split (',').Select (int.Parse).ToArray ();
+        Assert.Equal ("Stone(Clone)" + placed[1], Blocks (placed[0], placed[2])[0]);
     }
 }

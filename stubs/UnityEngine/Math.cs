@@ -116,7 +116,6 @@ namespace UnityEngine
         public static float Sin (float f) => (float) Math.Sin (f);
         public static float Cos (float f) => (float) Math.Cos (f);
         public static float Sqrt (float f) => (float) Math.Sqrt (f);
-        public static float Abs (float f) => Math.Abs (f);
         public static float Floor (float f) => (float) Math.Floor (f);
         public static int FloorToInt (float f) => (int) Math.Floor (f);
         public static int CeilToInt (float f) => (int) Math.Ceiling (f);
