@@ -74,7 +74,7 @@ public class EventSystem : MonoBehaviour
             h -= n;
             n += (long)(h * 0x100000000);
         }
-        return n * 2.3283064365386963e-10;
+        return (uint) n * 2.3283064365386963e-10;
     }
 
     float alea(string arg){

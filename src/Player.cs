@@ -196,9 +196,7 @@ public class Player : MonoBehaviour
         }
         controller.Move (velocity * Time.deltaTime);
 
-        // This is an equality test, so velocity.y resets only when Below is the only flag set;
-        // touching a wall at the same time keeps the accumulated fall speed.
-        if (controller.collisionFlags == CollisionFlags.Below) {
+        if ((controller.collisionFlags & CollisionFlags.Below) != 0) {
             velocity.y = 0;
         }
         velocityText.text = "velocity: (" + ((int) velocity.x).ToString () + ", " + ((int) velocity.y).ToString () + ", " + ((int) velocity.z).ToString () + ")";
@@ -409,10 +407,7 @@ public class Player : MonoBehaviour
                 case TouchPhase.Moved:
                     for (int i = 0; i < leftFingers.Count; i++) {
                         if (leftFingers[i].id == touch.fingerId) {
-                            // The constructor resets t0 to the current time on every update, so
-                            // which finger counts as newest or oldest follows the latest touch
-                            // event, not the original press.
-                            Finger fingerLeft = new Finger (leftFingers[i].id, leftFingers[i].pos0);
+                            Finger fingerLeft = leftFingers[i];
                             fingerLeft.status = TouchPhase.Moved;
                             fingerLeft.pos = touch.position;
                             fingerLeft.delta = touch.deltaPosition;
@@ -422,7 +417,7 @@ public class Player : MonoBehaviour
                     }
                     for (int i = 0; i < rightFingers.Count; i++) {
                         if (rightFingers[i].id == touch.fingerId) {
-                            Finger fingerRight = new Finger (rightFingers[i].id, rightFingers[i].pos0);
+                            Finger fingerRight = rightFingers[i];
                             fingerRight.status = TouchPhase.Moved;
                             fingerRight.pos = touch.position;
                             fingerRight.delta = touch.deltaPosition;
@@ -434,7 +429,7 @@ public class Player : MonoBehaviour
                 case TouchPhase.Stationary:
                     for (int i = 0; i < leftFingers.Count; i++) {
                         if (leftFingers[i].id == touch.fingerId) {
-                            Finger fingerLeft = new Finger (leftFingers[i].id, leftFingers[i].pos0);
+                            Finger fingerLeft = leftFingers[i];
                             fingerLeft.status = TouchPhase.Stationary;
                             fingerLeft.pos = touch.position;
                             fingerLeft.delta = touch.deltaPosition;
@@ -444,7 +439,7 @@ public class Player : MonoBehaviour
                     }
                     for (int i = 0; i < rightFingers.Count; i++) {
                         if (rightFingers[i].id == touch.fingerId) {
-                            Finger fingerRight = new Finger (rightFingers[i].id, rightFingers[i].pos0);
+                            Finger fingerRight = rightFingers[i];
                             fingerRight.status = TouchPhase.Stationary;
                             fingerRight.pos = touch.position;
                             fingerRight.delta = touch.deltaPosition;
@@ -548,7 +543,8 @@ public class Player : MonoBehaviour
         //找到最新id
         float maxT0 = float.NegativeInfinity;
         Vector2 delta = new Vector2 (0, 0);
-        foreach (Finger finger in rightFingers) {
+        for (int i = 0; i < rightFingers.Count; i++) {
+            Finger finger = rightFingers[i];
 
             //找到最新视角
             if (finger.t0 > maxT0) {
@@ -559,9 +555,8 @@ public class Player : MonoBehaviour
             //过远无效
             if (finger.vaild) {
                 if ((finger.pos - finger.pos0).sqrMagnitude > maxValidDelta * maxValidDelta) {
-                    // Finger is a struct, so SetVaild changes the foreach copy and the list entry
-                    // keeps its old flag.
                     finger.SetVaild (false);
+                    rightFingers[i] = finger;
                 }
             }
         }

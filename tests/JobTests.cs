@@ -113,6 +113,7 @@ public class JobTests
         NewWorld ("a", "hills");
         int[] heights = Enumerable.Range (0, 16).Select (x => Top (x, 0)).ToArray ();
         Assert.True (heights.Distinct ().Count () > 1);
+        Assert.All (heights, h => Assert.InRange (h, 28, 112));
         Assert.All (Enumerable.Range (0, 16), x => Assert.Matches ("^(Grass|Stone)", Blocks (x, 0)[0]));
         Program.Start ();
         NewWorld ("b", "hills");

@@ -104,9 +104,7 @@ namespace SimplexNoise{
 
         public float[,] calc (NoiseConfig config, float arg, int cx, int cz) {
             ComputeShader cs = computeShader;
-            // The stride given is a whole 16x16 tile rather than one float; GetData copies only
-            // the 256 floats requested.
-            ComputeBuffer cb = new ComputeBuffer (16 * 16, sizeof(float) * 16 * 16);
+            ComputeBuffer cb = new ComputeBuffer (16 * 16, sizeof(float));
             cs.SetBuffer (kernal, "Result", cb);
 
             cs.SetFloat("x0", cx * 16);
@@ -140,7 +138,7 @@ namespace SimplexNoise{
 
         public float[,] calc (NoiseConfigError config, float arg, int cx, int cz) {
             ComputeShader cs = computeShader;
-            ComputeBuffer cb = new ComputeBuffer (16 * 16, sizeof(float) * 16 * 16);
+            ComputeBuffer cb = new ComputeBuffer (16 * 16, sizeof(float));
             cs.SetBuffer (kernal, "Result", cb);
 
             cs.SetFloat("x0", cx * 16);

@@ -9,9 +9,12 @@ namespace UnityEngine
     public class ComputeBuffer
     {
         internal readonly float[] data;
+        internal readonly int stride;
 
+        // The kernel writes element i at byte i * stride; GetData reads the bytes in order.
         public ComputeBuffer (int count, int stride) {
-            data = new float[count];
+            data = new float[count * stride / sizeof (float)];
+            this.stride = stride;
         }
 
         public void GetData (Array data) => Array.Copy (this.data, data, data.Length);
@@ -36,7 +39,7 @@ namespace UnityEngine
             for (int x = 0; x < threadGroupsX * 4; x ++) {
                 for (int y = 0; y < threadGroupsY * 4; y ++) {
                     float q = floats["q"];
-                    result.data[x * 16 + y] = floats["k"] * Snoise ((floats["x0"] + x) * q, (floats["z0"] + y) * q, floats["arg1"], floats["arg2"]) + floats["b"];
+                    result.data[(x * 16 + y) * result.stride / sizeof (float)] = floats["k"] * Snoise ((floats["x0"] + x) * q, (floats["z0"] + y) * q, floats["arg1"], floats["arg2"]) + floats["b"];
                 }
             }
         }
