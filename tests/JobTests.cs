@@ -121,6 +121,8 @@ public class JobTests
         Program.Start ();
         NewWorld ("c", "a");
         Assert.NotEqual (heights, Enumerable.Range (0, 16).Select (x => Top (x, 0)));
+        float[,] error = new SimplexNoise.Noise (0.5f, Map.computeShader).calc (new SimplexNoise.NoiseConfigError (4, -4, 0.1f), 1, 0, 0);
+        Assert.NotEqual (0, error[15, 15]);
     }
 
     [Fact]
