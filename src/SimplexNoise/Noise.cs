@@ -57,25 +57,23 @@ namespace SimplexNoise{
 
             // Each value is placed at every fourth slot because SetInts fills shader int arrays
             // with 16-byte stride, one int per element.
-            int[] __perm = new int[SimplexNoise.perm.Length * 4];
-            int[] __simplex = new int[SimplexNoise.simplex.Length * 4];
+            int[] perm = new int[SimplexNoise.perm.Length * 4];
+            int[] simplex = new int[SimplexNoise.simplex.Length * 4];
 
-            int __perm_index = 0;
-            foreach (byte var in SimplexNoise.perm) {
-                int __var = var;
-                __perm[__perm_index] = __var;
-                __perm_index += 4;
+            int index = 0;
+            foreach (byte value in SimplexNoise.perm) {
+                perm[index] = value;
+                index += 4;
             }
 
-            __perm_index = 0;
-            foreach (byte var in SimplexNoise.simplex) {
-                int __var = var;
-                __simplex[__perm_index] = __var;
-                __perm_index += 4;
+            index = 0;
+            foreach (byte value in SimplexNoise.simplex) {
+                simplex[index] = value;
+                index += 4;
             }
 
-            computeShader.SetInts("perm", __perm);
-            computeShader.SetInts("simplex", __simplex);
+            computeShader.SetInts("perm", perm);
+            computeShader.SetInts("simplex", simplex);
         }
         
         public void setConfig_height1 (NoiseConfig config) {
