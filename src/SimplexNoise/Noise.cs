@@ -101,24 +101,23 @@ namespace SimplexNoise{
         }     
 
         public float[,] calc (NoiseConfig config, float arg, int cx, int cz) {
-            ComputeShader cs = computeShader;
             ComputeBuffer cb = new ComputeBuffer (16 * 16, sizeof(float));
-            cs.SetBuffer (kernal, "Result", cb);
+            computeShader.SetBuffer (kernal, "Result", cb);
 
-            cs.SetFloat("x0", cx * 16);
-            cs.SetFloat("z0", cz * 16);
-            cs.SetFloat("arg2", arg);
+            computeShader.SetFloat("x0", cx * 16);
+            computeShader.SetFloat("z0", cz * 16);
+            computeShader.SetFloat("arg2", arg);
 
-            cs.SetFloat ("k", config.k);
-			cs.SetFloat ("b", config.b);
-            cs.SetFloat ("q", config.q);
+            computeShader.SetFloat ("k", config.k);
+			computeShader.SetFloat ("b", config.b);
+            computeShader.SetFloat ("q", config.q);
 
             // A 4x4 group grid covers the 16x16 tile only if the kernel declares 4x4 threads per
             // group.
-            cs.Dispatch (kernal, 4, 4, 1); //In a shader with numthreads = [x, y, z], dispathc(k, l, m) assign k*l*m number of shader to calculate the task. 
+            computeShader.Dispatch (kernal, 4, 4, 1); //In a shader with numthreads = [x, y, z], dispathc(k, l, m) assign k*l*m number of shader to calculate the task. 
 
-            float[] __result = new float[16 * 16];
-            cb.GetData(__result);
+            float[] data = new float[16 * 16];
+            cb.GetData(data);
             // The buffer is created and released on every call, so each call allocates GPU memory
             // and blocks on GetData.
             cb.Release();
@@ -127,7 +126,7 @@ namespace SimplexNoise{
 
             for (int row = 0; row < 16; ++row) {
                 for (int col = 0; col < 16; ++col) {
-                    result[row,col] = __result[row*16 + col];
+                    result[row,col] = data[row*16 + col];
                 }
             }
 
@@ -135,29 +134,28 @@ namespace SimplexNoise{
         }
 
         public float[,] calc (NoiseConfigError config, float arg, int cx, int cz) {
-            ComputeShader cs = computeShader;
             ComputeBuffer cb = new ComputeBuffer (16 * 16, sizeof(float));
-            cs.SetBuffer (kernal, "Result", cb);
+            computeShader.SetBuffer (kernal, "Result", cb);
 
-            cs.SetFloat("x0", cx * 16);
-            cs.SetFloat("z0", cz * 16);
-            cs.SetFloat("arg2", arg);
+            computeShader.SetFloat("x0", cx * 16);
+            computeShader.SetFloat("z0", cz * 16);
+            computeShader.SetFloat("arg2", arg);
 
-            cs.SetFloat ("k", config.k);
-			cs.SetFloat ("b", config.b);
-            cs.SetFloat ("q", config.q);
+            computeShader.SetFloat ("k", config.k);
+			computeShader.SetFloat ("b", config.b);
+            computeShader.SetFloat ("q", config.q);
 
-            cs.Dispatch (kernal, 4, 4, 1); //In a shader with numthreads = [x, y, z], dispathc(k, l, m) assign k*l*m number of shader to calculate the task. 
+            computeShader.Dispatch (kernal, 4, 4, 1); //In a shader with numthreads = [x, y, z], dispathc(k, l, m) assign k*l*m number of shader to calculate the task. 
 
-            float[] __result = new float[16 * 16];
-            cb.GetData(__result);
+            float[] data = new float[16 * 16];
+            cb.GetData(data);
             cb.Release();
 
             float[,] result = new float[16 , 16];
 
             for (int row = 0; row < 16; ++row) {
                 for (int col = 0; col < 16; ++col) {
-                    result[row,col] = __result[row*16 + col];
+                    result[row,col] = data[row*16 + col];
                 }
             }
 
