@@ -12,7 +12,7 @@ public class Map : MonoBehaviour
     // The order matters: Player.UpdateChunk takes TERRAIN_DATA and earlier as not yet built.
     public enum ChunkStatus { NONE, TERRAIN_DATA, LOADED }
 
-    private const int AIR = -1, STONE = 0, DIRT = 1, GRASS = 2;
+    public const int AIR = -1, STONE = 0, DIRT = 1, GRASS = 2;
     private static readonly int[,] round = { {1, 0, 0}, {-1, 0, 0}, {0, 1, 0}, {0, -1, 0}, {0, 0, 1}, {0, 0, -1} };
 
     public string worldName;

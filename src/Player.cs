@@ -376,8 +376,7 @@ public class Player : MonoBehaviour
                 if(Vector3.Distance(transform.position + Vector3.down,position) <= 1.0f){
                     return;
                 }
-                // Block id 0 is placed, which the status text labels Stone.
-                map.addBlock (0, (int) (position.x), (int) (position.y), (int) (position.z));
+                map.addBlock (Map.STONE, (int) (position.x), (int) (position.y), (int) (position.z));
                 map.updateRound ((int) (position.x), (int) (position.y), (int) (position.z));
                 OperateText.text = "Operate: Place(" + position.x.ToString () + "," + position.y.ToString () + "," + position.z.ToString () + ") Stone";
             }
