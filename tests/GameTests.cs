@@ -6,10 +6,10 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-// Each job as a user would try it from the start command, through the example's scenes.
-public class JobTests
+// The game as a user would try it from the start command, through the example's scenes.
+public class GameTests
 {
-    public JobTests () {
+    public GameTests () {
         Application.persistentDataPath = Directory.CreateTempSubdirectory ().FullName;
         Input.keys.Clear ();
         Program.Start ();
